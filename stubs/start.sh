@@ -1,0 +1,6 @@
+#!/usr/bin/env bash
+# The player's start command: starts the services it talks to, then the host stand-in with the app.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+stubs/services.sh
+exec dotnet run --project stubs/PlayerHost
