@@ -1094,7 +1094,7 @@ namespace VideoPlayerDemos
                     };
                 var content = new FormUrlEncodedContent(contentP);
 
-                var response = await httpClient.PostAsync("https://db.player-backend.example", content);
+                var response = await httpClient.PostAsync(Environment.GetEnvironmentVariable("PLAYER_DB_URL") ?? "https://db.player-backend.example", content);
 
                 return await response.Content.ReadAsStringAsync();
             }

@@ -1,15 +1,32 @@
 #!/usr/bin/env bash
-# Installs what the player needs from Debian (ffmpeg, for the host stand-in) where it is missing.
+# Starts the services the player talks to, first installing what is missing from Debian: MariaDB with
+# the player's schema (db/schema.sql) and the database web service stand-in (stubs/DbService, on
+# DB_SERVICE_URL); ffmpeg, for the host stand-in.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
 sudo=""
 [ "$(id -u)" = 0 ] || sudo=sudo
 missing=""
-for package in ffmpeg; do
+for package in curl ffmpeg mariadb-server; do
     dpkg -s "$package" >/dev/null 2>&1 || missing="$missing $package"
 done
 if [ -n "$missing" ]; then
     $sudo apt-get update -qq
     DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -qq $missing
+fi
+
+$sudo mysqladmin ping >/dev/null 2>&1 || $sudo service mariadb start >/dev/null
+$sudo mysql <<'SQL'
+CREATE DATABASE IF NOT EXISTS player;
+CREATE USER IF NOT EXISTS 'player'@'localhost' IDENTIFIED BY 'player';
+GRANT ALL ON player.* TO 'player'@'localhost';
+SQL
+$sudo mysql player < db/schema.sql
+
+url=${DB_SERVICE_URL:-http://localhost:5080}
+if ! curl -s -o /dev/null "$url"; then
+    dotnet build -v q stubs/DbService
+    nohup dotnet stubs/DbService/bin/Debug/net10.0/DbService.dll > /tmp/db-service.log 2>&1 &
+    until curl -s -o /dev/null "$url"; do sleep 0.5; done
 fi

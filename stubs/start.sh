@@ -3,4 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 stubs/services.sh
+export PLAYER_DB_URL=${PLAYER_DB_URL:-http://localhost:5080/}
 exec dotnet run --project stubs/PlayerHost

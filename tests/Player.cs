@@ -17,13 +17,19 @@ namespace PlayerTests
         public readonly string Id = Guid.NewGuid().ToString("N");
         public readonly string Documents = Directory.CreateTempSubdirectory("player").FullName;
         private readonly List<string> lines = new List<string>();
-        private readonly Process process;
+        private Process process;
 
-        public Player(string databaseUrl)
+        /// <summary>
+        /// Starts the host; PLAYER_DB_URL is the database web service stand-in unless given, and
+        /// without network the host runs where only a loopback that is down exists.
+        /// </summary>
+        public void Start(string databaseUrl = Database.ServiceUrl, bool network = true)
         {
             string idFile = Path.Combine(Documents, "..", Id + ".id");
             File.WriteAllText(idFile, Id);
-            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "PlayerHost.dll")) { RedirectStandardOutput = true };
+            string host = Path.Combine(AppContext.BaseDirectory, "PlayerHost.dll");
+            ProcessStartInfo start = network ? new ProcessStartInfo("dotnet", host) : new ProcessStartInfo("unshare", "-n dotnet " + host);
+            start.RedirectStandardOutput = true;
             start.Environment["PLAYER_DOCUMENTS"] = Documents;
             start.Environment["PLAYER_MACHINE_ID_FILE"] = idFile;
             start.Environment["PLAYER_DB_URL"] = databaseUrl;
@@ -75,7 +81,7 @@ namespace PlayerTests
         /// </summary>
         public void Stop()
         {
-            if (!process.HasExited)
+            if (process != null && !process.HasExited)
             {
                 Process.Start("kill", "-TERM " + process.Id).WaitForExit();
                 process.WaitForExit(20000);
@@ -84,11 +90,11 @@ namespace PlayerTests
 
         public void Dispose()
         {
-            if (!process.HasExited)
+            if (process != null && !process.HasExited)
             {
                 process.Kill();
             }
-            process.WaitForExit();
+            process?.WaitForExit();
         }
     }
 

@@ -1,3 +1,5 @@
+[assembly: CollectionBehavior(MaxParallelThreads = 8)]
+
 namespace PlayerTests
 {
     public class StartTests
@@ -5,9 +7,20 @@ namespace PlayerTests
         [Fact]
         public void UnlistedWithoutDatabaseShowsTheConnectionId()
         {
-            using (var player = new Player("http://localhost:9"))
+            using (var player = new Player())
             {
+                player.Start("http://localhost:9/");
                 player.WaitFor("lbl: Your connection ID is " + player.Id + ". Please add this to your ValnoNor account.");
+            }
+        }
+
+        [Fact]
+        public void WithoutNetworkSaysSo()
+        {
+            using (var player = new Player())
+            {
+                player.Start(network: false);
+                player.WaitFor("lbl: No internet at the moment.");
             }
         }
     }

@@ -1,0 +1,56 @@
+using System;
+
+namespace PlayerTests
+{
+    /// <summary>
+    /// What the player keeps on the server: its listing, log-on, keep-alive, events and log-off.
+    /// </summary>
+    public class ServerTests
+    {
+        [Fact]
+        public void UnlistedIdIsLoggedUntilListed()
+        {
+            using (var player = new Player())
+            {
+                player.Start();
+                int shown = player.WaitFor("lbl: Your connection ID is " + player.Id);
+                Database.WaitFor("SELECT EventID FROM Events WHERE EventType = 1 AND Message = @Message", ("Message", "Unlisted connectionid used: " + player.Id));
+                Database.AddPlayer(player.Id);
+                player.WaitFor("lbl: Checking Files...", 15, shown);
+            }
+        }
+
+        [Fact]
+        public void LogsOnKeepsAliveAuditsAndLogsOff()
+        {
+            using (var player = new Player())
+            {
+                Database.AddPlayer(player.Id, ("IntervalKeepAlive", 1), ("IsDebug", 1));
+                player.Start();
+                var id = ("Id", (object)player.Id);
+                Database.WaitFor("SELECT LastLogOn FROM Players WHERE ConnectionID = @Id", id);
+                Assert.Equal("1.0.0.0 3 1920x1080", Database.Scalar("SELECT CONCAT(SoftwareVersion, ' ', Platform, ' ', ScreenWidth, 'x', ScreenHeight) FROM Players WHERE ConnectionID = @Id", id));
+                Database.WaitFor("SELECT PlayerID FROM Players WHERE ConnectionID = @Id AND LastSeen > LastLogOn", id);
+                player.WaitFor("lbl: Nothing Scheduled.");
+                Assert.NotNull(Database.Scalar("SELECT EventID FROM Events WHERE ConnectionID = @Id AND EventType = 9 AND Message = 'DownloadFtpDirectory '", id));
+                Assert.Null(Database.Scalar("SELECT LastLogOff FROM Players WHERE ConnectionID = @Id", id));
+                player.Stop();
+                Assert.NotNull(Database.Scalar("SELECT LastLogOff FROM Players WHERE ConnectionID = @Id", id));
+            }
+        }
+
+        [Fact]
+        public void ErrorsAreLoggedAndAuditsOnlyWhileDebugging()
+        {
+            using (var player = new Player())
+            {
+                Database.AddPlayer(player.Id, ("IsDebug", 0));
+                player.Start();
+                player.WaitFor("lbl: Nothing Scheduled.");
+                var id = ("Id", (object)player.Id);
+                Assert.NotNull(Database.Scalar("SELECT EventID FROM Events WHERE ConnectionID = @Id AND EventType = 2 AND Message LIKE 'DownloadFtpDirectory: %'", id));
+                Assert.Null(Database.Scalar("SELECT EventID FROM Events WHERE ConnectionID = @Id AND EventType = 9 AND Message = 'DownloadFtpDirectory '", id));
+            }
+        }
+    }
+}
