@@ -452,6 +452,8 @@ namespace VideoPlayerDemos
                         }
                     }
                 }
+
+                deleteNotSyncedFiles(lines, localPath);
             }
             catch (Exception ex)
             {

@@ -15,17 +15,18 @@ namespace PlayerTests
         private const string Connection = "Server=localhost;User ID=player;Password=player;Database=player";
 
         /// <summary>
-        /// Lists a player: its row with the given settings, beside working ones.
+        /// Lists a player: its row with the given settings, beside working ones. Returns its PlayerID.
         /// </summary>
-        public static void AddPlayer(string id, params (string Column, object Value)[] settings)
+        public static int AddPlayer(string id, params (string Column, object Value)[] settings)
         {
             var values = new (string Column, object Value)[]
             {
-                ("CustomerID", 1), ("ConnectionID", id), ("FTPServer", "localhost:9"), ("FTPUsername", "customer"),
+                ("CustomerID", 1), ("ConnectionID", id), ("FTPServer", "localhost:2121"), ("FTPUsername", "customer"),
                 ("FTPPassword", "secret"), ("PlayerPath", "/players")
             }.Where(d => !settings.Any(s => s.Column == d.Column)).Concat(settings).ToArray();
             Execute("INSERT INTO Players (" + string.Join(", ", values.Select(v => v.Column)) + ") VALUES ("
                 + string.Join(", ", values.Select(v => "@" + v.Column)) + ")", values);
+            return (int)Scalar("SELECT PlayerID FROM Players WHERE ConnectionID = @Id", ("Id", id));
         }
 
         public static int Execute(string sql, params (string Name, object Value)[] values)
@@ -50,9 +51,14 @@ namespace PlayerTests
         /// </summary>
         public static object WaitFor(string sql, params (string Name, object Value)[] values)
         {
+            return WaitFor(20, sql, values);
+        }
+
+        public static object WaitFor(int seconds, string sql, params (string Name, object Value)[] values)
+        {
             var watch = Stopwatch.StartNew();
             object value;
-            while ((value = Scalar(sql, values)) == null && watch.Elapsed.TotalSeconds < 20)
+            while ((value = Scalar(sql, values)) == null && watch.Elapsed.TotalSeconds < seconds)
             {
                 Thread.Sleep(200);
             }

@@ -44,7 +44,7 @@ namespace PlayerTests
         {
             using (var player = new Player())
             {
-                Database.AddPlayer(player.Id, ("IsDebug", 0));
+                Database.AddPlayer(player.Id, ("IsDebug", 0), ("FTPServer", "localhost:9"));
                 player.Start();
                 player.WaitFor("lbl: Nothing Scheduled.");
                 var id = ("Id", (object)player.Id);
