@@ -54,12 +54,7 @@ CREATE TABLE IF NOT EXISTS Events (
     Created DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
-CREATE OR REPLACE VIEW vw_GetPlayers AS
-SELECT ConnectionID, CustomerID, PlayerID, FTPServer, FTPUsername, FTPPassword, FTPPath, PlayerPath,
-       ShowClock, ClockFormat, ClockFont, ClockFontSize, ClockColor, ClockBackColor, ClockPadding,
-       ClockMargin, ClockPosition, ShowTicker, TickerFont, TickerFontSize, TickerColor, TickerBackColor,
-       TickerPadding, TickerMargin, TickerPosition, TickerDirection, TickerSpeed, TickerText
-FROM Players;
+CREATE OR REPLACE VIEW vw_GetPlayers AS SELECT * FROM Players;
 
 DELIMITER //
 

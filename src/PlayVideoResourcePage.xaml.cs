@@ -1007,7 +1007,7 @@ namespace VideoPlayerDemos
                     tickerLabel.TextColor = Color.FromHex(playerClockObj.TickerColor.Trim());
                     tickerContentView.BackgroundColor = playerClockObj.TickerBackColor == null ? Color.Transparent : Color.FromHex(Convert.ToString(playerClockObj.TickerBackColor).Trim());
 
-                    var margin = playerClockObj.ClockMargin.Split(',');
+                    var margin = playerClockObj.TickerMargin.Split(',');
                     var padding = playerClockObj.TickerPadding.Split(',');
                     tickerLabel.Margin = new Thickness(Convert.ToDouble(margin[0].Trim()), Convert.ToDouble(margin[1].Trim()), Convert.ToDouble(margin[2].Trim()), Convert.ToDouble(margin[3].Trim()));
                     tickerLabel.Padding = new Thickness(Convert.ToDouble(padding[0].Trim()), Convert.ToDouble(padding[1].Trim()), Convert.ToDouble(padding[2].Trim()), Convert.ToDouble(padding[3].Trim()));

@@ -1,7 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Linq;
-using System.Threading;
 using MySqlConnector;
 
 namespace PlayerTests
@@ -12,70 +9,43 @@ namespace PlayerTests
     public static class Database
     {
         public const string ServiceUrl = "http://localhost:5080/";
-        private const string Connection = "Server=localhost;User ID=player;Password=player;Database=player";
 
         /// <summary>
-        /// Lists a player: its row with the given settings, beside working ones. Returns its PlayerID.
+        /// Lists a player whose files are on the FTP host stand-in, with the given settings.
+        /// Returns its PlayerID.
         /// </summary>
         public static int AddPlayer(string id, params (string Column, object Value)[] settings)
         {
-            var values = new (string Column, object Value)[]
+            Scalar("INSERT INTO Players (CustomerID, ConnectionID, FTPServer, FTPUsername, FTPPassword, PlayerPath) "
+                + "VALUES (1, @Id, 'localhost:2121', 'customer', 'secret', '/players')", ("Id", id));
+            foreach (var setting in settings)
             {
-                ("CustomerID", 1), ("ConnectionID", id), ("FTPServer", "localhost:2121"), ("FTPUsername", "customer"),
-                ("FTPPassword", "secret"), ("PlayerPath", "/players")
-            }.Where(d => !settings.Any(s => s.Column == d.Column)).Concat(settings).ToArray();
-            Execute("INSERT INTO Players (" + string.Join(", ", values.Select(v => v.Column)) + ") VALUES ("
-                + string.Join(", ", values.Select(v => "@" + v.Column)) + ")", values);
-            return (int)Scalar("SELECT PlayerID FROM Players WHERE ConnectionID = @Id", ("Id", id));
-        }
-
-        public static int Execute(string sql, params (string Name, object Value)[] values)
-        {
-            using (MySqlCommand command = Command(sql, values))
-            {
-                return command.ExecuteNonQuery();
+                Scalar("UPDATE Players SET " + setting.Column + " = @Value WHERE ConnectionID = @Id", ("Value", setting.Value), ("Id", id));
             }
+            return (int)Scalar("SELECT PlayerID FROM Players WHERE ConnectionID = @Id", ("Id", id));
         }
 
         public static object Scalar(string sql, params (string Name, object Value)[] values)
         {
-            using (MySqlCommand command = Command(sql, values))
+            using (var db = new MySqlConnection("Server=localhost;User ID=player;Password=player;Database=player"))
+            using (var command = new MySqlCommand(sql, db))
             {
-                object value = command.ExecuteScalar();
-                return value is DBNull ? null : value;
+                db.Open();
+                foreach (var value in values)
+                {
+                    command.Parameters.AddWithValue("@" + value.Name, value.Value);
+                }
+                object result = command.ExecuteScalar();
+                return result is DBNull ? null : result;
             }
         }
 
         /// <summary>
         /// Asks until the answer is not null.
         /// </summary>
-        public static object WaitFor(string sql, params (string Name, object Value)[] values)
+        public static void WaitFor(int seconds, string sql, params (string Name, object Value)[] values)
         {
-            return WaitFor(20, sql, values);
-        }
-
-        public static object WaitFor(int seconds, string sql, params (string Name, object Value)[] values)
-        {
-            var watch = Stopwatch.StartNew();
-            object value;
-            while ((value = Scalar(sql, values)) == null && watch.Elapsed.TotalSeconds < seconds)
-            {
-                Thread.Sleep(200);
-            }
-            return value ?? throw new TimeoutException(sql);
-        }
-
-        private static MySqlCommand Command(string sql, (string Name, object Value)[] values)
-        {
-            var db = new MySqlConnection(Connection);
-            db.Open();
-            var command = new MySqlCommand(sql, db);
-            foreach (var value in values)
-            {
-                command.Parameters.AddWithValue("@" + value.Name, value.Value);
-            }
-            command.Disposed += (sender, e) => db.Dispose();
-            return command;
+            Wait.Until(() => Scalar(sql, values) != null, seconds, sql);
         }
     }
 }

@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.Threading;
 using VideoPlayerDemos;
 using Xamarin.Forms;
 
@@ -19,21 +16,12 @@ namespace PlayerTests
                 stack.Behaviors.Add(new MarqueeBehavior { PageWidth = 500 });
                 return stack;
             });
-            double moved = WaitForTranslation(strip, x => x != 0);
-            Assert.InRange(moved, -20, -5);
-            Assert.Equal(0, moved % 5);
-            Assert.InRange(WaitForTranslation(strip, x => x > 0), 400, 500);
-        }
-
-        private static double WaitForTranslation(StackLayout strip, Func<double, bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            double x;
-            while (!condition(x = Platform.Invoke(() => strip.TranslationX)) && watch.ElapsedMilliseconds < 5000)
-            {
-                Thread.Sleep(10);
-            }
-            return x;
+            double x = 0;
+            Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) != 0, 5, "no move");
+            Assert.InRange(x, -20, -5);
+            Assert.Equal(0, x % 5);
+            Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) > 0, 5, "no re-entry");
+            Assert.InRange(x, 400, 500);
         }
     }
 }

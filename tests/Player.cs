@@ -63,17 +63,10 @@ namespace PlayerTests
         /// </summary>
         public int WaitFor(string text, int seconds = 20, int from = 0)
         {
-            var watch = Stopwatch.StartNew();
-            while (watch.Elapsed.TotalSeconds < seconds)
-            {
-                int found = Array.FindIndex(Lines, from, l => l.Contains(text));
-                if (found >= 0)
-                {
-                    return found;
-                }
-                Thread.Sleep(100);
-            }
-            throw new TimeoutException("no screen line with '" + text + "' in:\n" + string.Join("\n", Lines.Skip(from)));
+            int found = -1;
+            Wait.Until(() => (found = Array.FindIndex(Lines, from, l => l.Contains(text))) >= 0, seconds,
+                "no screen line with '" + text + "' in:\n" + string.Join("\n", Lines.Skip(from)));
+            return found;
         }
 
         /// <summary>
@@ -98,21 +91,46 @@ namespace PlayerTests
         }
     }
 
+    public static class Wait
+    {
+        public static void Until(Func<bool> condition, double seconds, string what)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed.TotalSeconds > seconds)
+                {
+                    throw new TimeoutException(what);
+                }
+                Thread.Sleep(100);
+            }
+        }
+    }
+
     /// <summary>
-    /// The host's platform in this process, for the player's parts that need Forms but no page.
+    /// The host's platform in this process, for the player's parts that need Forms.
     /// </summary>
     public static class Platform
     {
-        private static readonly Lazy<MainThread> mainThread = new Lazy<MainThread>(() =>
-        {
-            MainThread started = Program.Start();
-            new Thread(started.Run) { IsBackground = true }.Start();
-            return started;
-        });
+        private static MainThread mainThread;
 
         public static T Invoke<T>(Func<T> func)
         {
-            return mainThread.Value.Invoke(func);
+            if (mainThread == null)
+            {
+                Restart();
+            }
+            return mainThread.Invoke(func);
+        }
+
+        /// <summary>
+        /// Stops all that runs on the main thread, and starts a new one.
+        /// </summary>
+        public static void Restart()
+        {
+            mainThread?.Stop();
+            mainThread = Program.Start();
+            new Thread(mainThread.Run) { IsBackground = true }.Start();
         }
     }
 }

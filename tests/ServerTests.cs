@@ -14,7 +14,7 @@ namespace PlayerTests
             {
                 player.Start();
                 int shown = player.WaitFor("lbl: Your connection ID is " + player.Id);
-                Database.WaitFor("SELECT EventID FROM Events WHERE EventType = 1 AND Message = @Message", ("Message", "Unlisted connectionid used: " + player.Id));
+                Database.WaitFor(20, "SELECT EventID FROM Events WHERE EventType = 1 AND Message = @Message", ("Message", "Unlisted connectionid used: " + player.Id));
                 Database.AddPlayer(player.Id);
                 player.WaitFor("lbl: Checking Files...", 15, shown);
             }
@@ -28,9 +28,9 @@ namespace PlayerTests
                 Database.AddPlayer(player.Id, ("IntervalKeepAlive", 1), ("IsDebug", 1));
                 player.Start();
                 var id = ("Id", (object)player.Id);
-                Database.WaitFor("SELECT LastLogOn FROM Players WHERE ConnectionID = @Id", id);
+                Database.WaitFor(20, "SELECT LastLogOn FROM Players WHERE ConnectionID = @Id", id);
                 Assert.Equal("1.0.0.0 3 1920x1080", Database.Scalar("SELECT CONCAT(SoftwareVersion, ' ', Platform, ' ', ScreenWidth, 'x', ScreenHeight) FROM Players WHERE ConnectionID = @Id", id));
-                Database.WaitFor("SELECT PlayerID FROM Players WHERE ConnectionID = @Id AND LastSeen > LastLogOn", id);
+                Database.WaitFor(20, "SELECT PlayerID FROM Players WHERE ConnectionID = @Id AND LastSeen > LastLogOn", id);
                 player.WaitFor("lbl: Nothing Scheduled.");
                 Assert.NotNull(Database.Scalar("SELECT EventID FROM Events WHERE ConnectionID = @Id AND EventType = 9 AND Message = 'DownloadFtpDirectory '", id));
                 Assert.Null(Database.Scalar("SELECT LastLogOff FROM Players WHERE ConnectionID = @Id", id));

@@ -38,12 +38,8 @@ namespace PlayerTests
                 player.Start();
                 player.WaitFor("player: playing " + player.Documents + "/a.mp4");
                 File.Delete(folder + "/files/a.mp4");
-                for (int i = 0; i < 800 && File.Exists(player.Documents + "/a.mp4"); i++)
-                {
-                    Thread.Sleep(100);
-                }
+                Wait.Until(() => !File.Exists(player.Documents + "/a.mp4"), 80, "a.mp4 not deleted");
                 int deleted = player.Lines.Length;
-                Assert.False(File.Exists(player.Documents + "/a.mp4"));
                 player.WaitFor("lbl: Nothing Scheduled.", 5, deleted - 1);
                 Thread.Sleep(3000);
                 Assert.DoesNotContain(player.Lines.Skip(deleted), l => l.StartsWith("player: playing"));
@@ -110,10 +106,7 @@ namespace PlayerTests
                 player.Start();
                 player.WaitFor("player: playing " + player.Documents + "/a.mp4");
                 string thumbnail = folder + "/thumbnail/thumbnail.jpg";
-                for (int i = 0; i < 100 && !File.Exists(thumbnail); i++)
-                {
-                    Thread.Sleep(100);
-                }
+                Wait.Until(() => File.Exists(thumbnail), 10, "no thumbnail");
                 Thread.Sleep(200);
                 Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, File.ReadAllBytes(thumbnail).Take(3));
             }

@@ -26,11 +26,6 @@ namespace PlayerHost
             }
         }
 
-        public override void Send(SendOrPostCallback callback, object state)
-        {
-            Invoke(() => { callback(state); return true; });
-        }
-
         public T Invoke<T>(Func<T> func)
         {
             if (IsCurrent)

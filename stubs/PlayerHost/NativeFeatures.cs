@@ -33,8 +33,11 @@ namespace PlayerHost
 
         public byte[] CaptureScreenAsync(string file, double positionMs)
         {
-            string seconds = (positionMs / 1000).ToString(CultureInfo.InvariantCulture);
-            return Run("ffmpeg", "-v", "error", "-ss", seconds, "-i", file, "-frames:v", "1", "-f", "image2pipe", "-c:v", "mjpeg", "-");
+            // Where the clip has ended, its last frame.
+            Func<string, string, byte[]> capture = (seek, at) =>
+                Run("ffmpeg", "-v", "error", seek, at, "-i", file, "-frames:v", "1", "-f", "image2pipe", "-c:v", "mjpeg", "-");
+            byte[] frame = capture("-ss", (positionMs / 1000).ToString(CultureInfo.InvariantCulture));
+            return frame?.Length == 0 ? capture("-sseof", "-0.5") : frame;
         }
 
         public bool HasSufficientMemory(long fileSize)

@@ -42,15 +42,7 @@ namespace PlayerHost
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
         {
-            switch (size)
-            {
-                case NamedSize.Micro: return 10;
-                case NamedSize.Small: return 14;
-                case NamedSize.Medium: return 17;
-                case NamedSize.Large: return 22;
-                case NamedSize.Title: return 24;
-                default: return 14;
-            }
+            return 16;
         }
 
         public Color GetNamedColor(string name)
