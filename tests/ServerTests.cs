@@ -17,6 +17,7 @@ namespace PlayerTests
                 Database.WaitFor(20, "SELECT EventID FROM Events WHERE EventType = 1 AND Message = @Message", ("Message", "Unlisted connectionid used: " + player.Id));
                 Database.AddPlayer(player.Id);
                 player.WaitFor("lbl: Checking Files...", 15, shown);
+                player.WaitFor("player: playing " + AppContext.BaseDirectory + "Intro.mp4", 5, shown);
             }
         }
 

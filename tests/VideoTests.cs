@@ -47,6 +47,27 @@ namespace PlayerTests
         }
     }
 
+    public class MissingFileTests
+    {
+        [Fact]
+        public void IsDroppedFromThePlaylist()
+        {
+            using (var player = new Player())
+            {
+                string folder = Ftp.Folder(Database.AddPlayer(player.Id, ("IsDebug", 1)));
+                Ftp.AddClip(folder, "a.mp4");
+                player.Start();
+                player.WaitFor("player: playing " + player.Documents + "/a.mp4");
+                File.Delete(player.Documents + "/a.mp4");
+                Database.WaitFor(5, "SELECT EventID FROM Events WHERE ConnectionID = @Id AND EventType = 9 AND Message = @Message",
+                    ("Id", player.Id), ("Message", "File not found in specified path: " + player.Documents + "/a.mp4"));
+                int dropped = player.Lines.Length;
+                Thread.Sleep(2000);
+                Assert.DoesNotContain(player.Lines.Skip(dropped), l => l.StartsWith("player: playing"));
+            }
+        }
+    }
+
     public class NotAVideoTests
     {
         [Fact]
