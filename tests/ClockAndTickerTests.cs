@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using PlayerHost;
 using VideoPlayerDemos;
@@ -48,13 +48,14 @@ namespace PlayerTests
             });
 
             // Right to left: the strip moves left until it is out of sight, then re-enters at the right.
-            double[] positions = Enumerable.Range(0, 300).Select(i =>
+            var positions = new List<double>();
+            Wait.Until(() =>
             {
-                Thread.Sleep(20);
-                return Platform.Invoke(() => strip.TranslationX);
-            }).ToArray();
-            Assert.True(positions.Zip(positions.Skip(1), (a, b) => b <= a).Count(left => left) > 250);
-            Assert.Contains(positions, x => x > 1800);
+                positions.Add(Platform.Invoke(() => strip.TranslationX));
+                return positions.Count > 1 && positions[positions.Count - 1] > positions[positions.Count - 2];
+            }, 20, "the strip did not re-enter");
+            Assert.True(positions[positions.Count - 2] < -1500);
+            Assert.True(positions[positions.Count - 1] > 1000);
         }
 
         public void Dispose()

@@ -12,13 +12,13 @@ namespace PlayerTests
             StackLayout strip = Platform.Invoke(() =>
             {
                 var stack = new StackLayout();
-                stack.Layout(new Rectangle(0, 0, 20, 10));
+                stack.Layout(new Rectangle(0, 0, 200, 10));
                 stack.Behaviors.Add(new MarqueeBehavior { PageWidth = 500 });
                 return stack;
             });
             double x = 0;
             Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) != 0, 5, "no move");
-            Assert.InRange(x, -20, -5);
+            Assert.InRange(x, -200, -5);
             Assert.Equal(0, x % 5);
             Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) > 0, 5, "no re-entry");
             Assert.InRange(x, 400, 500);

@@ -127,8 +127,7 @@ namespace PlayerTests
                 player.Start();
                 player.WaitFor("player: playing " + player.Documents + "/a.mp4");
                 string thumbnail = folder + "/thumbnail/thumbnail.jpg";
-                Wait.Until(() => File.Exists(thumbnail), 10, "no thumbnail");
-                Thread.Sleep(200);
+                Wait.Until(() => File.Exists(thumbnail) && new FileInfo(thumbnail).Length > 2, 10, "no thumbnail");
                 Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, File.ReadAllBytes(thumbnail).Take(3));
             }
         }
