@@ -17,10 +17,10 @@ namespace PlayerTests
                 return stack;
             });
             double x = 0;
-            Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) != 0, 5, "no move");
+            Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) != 0, 20, "no move");
             Assert.InRange(x, -200, -5);
             Assert.Equal(0, x % 5);
-            Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) > 0, 5, "no re-entry");
+            Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) > 0, 20, "no re-entry");
             Assert.InRange(x, 400, 500);
         }
     }

@@ -114,6 +114,12 @@ namespace PlayerTests
     {
         private static MainThread mainThread;
 
+        static Platform()
+        {
+            // The tests beside these block pool threads; the page's timers need some.
+            ThreadPool.SetMinThreads(32, 32);
+        }
+
         public static T Invoke<T>(Func<T> func)
         {
             if (mainThread == null)
