@@ -1091,7 +1091,7 @@ namespace VideoPlayerDemos
 
                 Dictionary<string, string> contentP = new Dictionary<string, string>
                     {
-                        { "password", "YOUR_API_PASSWORD" },
+                        { "password", Environment.GetEnvironmentVariable("PLAYER_DB_PASSWORD") ?? "YOUR_API_PASSWORD" },
                         { "query", query }
                     };
                 var content = new FormUrlEncodedContent(contentP);

@@ -21,9 +21,10 @@ namespace PlayerTests
 
         /// <summary>
         /// Starts the host; PLAYER_DB_URL is the database web service stand-in unless given, and
-        /// without network the host runs where only a loopback that is down exists.
+        /// without network the host runs where only a loopback that is down exists. A password
+        /// given is sent to the service instead of the page's default.
         /// </summary>
-        public void Start(string databaseUrl = Database.ServiceUrl, bool network = true)
+        public void Start(string databaseUrl = Database.ServiceUrl, bool network = true, string password = null)
         {
             string idFile = Path.Combine(Documents, "..", Id + ".id");
             File.WriteAllText(idFile, Id);
@@ -33,6 +34,10 @@ namespace PlayerTests
             start.Environment["PLAYER_DOCUMENTS"] = Documents;
             start.Environment["PLAYER_MACHINE_ID_FILE"] = idFile;
             start.Environment["PLAYER_DB_URL"] = databaseUrl;
+            if (password != null)
+            {
+                start.Environment["PLAYER_DB_PASSWORD"] = password;
+            }
             process = Process.Start(start);
             process.OutputDataReceived += (sender, e) =>
             {

@@ -15,6 +15,17 @@ namespace PlayerTests
         }
 
         [Fact]
+        public void ListedWithAPasswordTheServiceRefusesShowsTheConnectionId()
+        {
+            using (var player = new Player())
+            {
+                Database.AddPlayer(player.Id);
+                player.Start(password: "not the service's");
+                player.WaitFor("lbl: Your connection ID is " + player.Id);
+            }
+        }
+
+        [Fact]
         public void WithoutNetworkSaysSo()
         {
             using (var player = new Player())
