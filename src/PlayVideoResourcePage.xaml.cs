@@ -640,6 +640,10 @@ namespace VideoPlayerDemos
             {
                 //Not logged in, yet
                 Authenticate();
+                if (_PlayerID == -1)
+                {
+                    return;
+                }
 
                 #region "Initiate Upload Screenshots"
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace PlayerTests
 {
@@ -37,6 +38,25 @@ namespace PlayerTests
                 Assert.Null(Database.Scalar("SELECT LastLogOff FROM Players WHERE ConnectionID = @Id", id));
                 player.Stop();
                 Assert.NotNull(Database.Scalar("SELECT LastLogOff FROM Players WHERE ConnectionID = @Id", id));
+            }
+        }
+
+        [Fact]
+        public void LogOnThatFailsIsRetriedAndKeepsAliveOnlyOnceLoggedOn()
+        {
+            using (var player = new Player())
+            {
+                Database.AddPlayer(player.Id, ("IntervalKeepAlive", 1));
+                player.Start();
+                player.WaitFor("player: playing " + AppContext.BaseDirectory + "Intro.mp4");
+                // Unlisted when the flow logs on, 3 s after it starts; listed again before the next pass.
+                var id = ("Id", (object)player.Id);
+                Database.Scalar("UPDATE Players SET ConnectionID = CONCAT('-', @Id) WHERE ConnectionID = @Id", id);
+                Thread.Sleep(8000);
+                Database.Scalar("UPDATE Players SET ConnectionID = @Id WHERE ConnectionID = CONCAT('-', @Id)", id);
+                Thread.Sleep(32000);
+                Assert.Null(Database.Scalar("SELECT LastSeen FROM Players WHERE ConnectionID = @Id", id));
+                Database.WaitFor(40, "SELECT PlayerID FROM Players WHERE ConnectionID = @Id AND LastSeen > LastLogOn", id);
             }
         }
 
