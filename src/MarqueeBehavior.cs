@@ -55,7 +55,7 @@ namespace VideoPlayerDemos
                 stack.TranslationX -= 5;
                 // Once the strip has moved further left than its own width, it jumps back to
                 // PageWidth. An unset PageWidth is 0, so the strip would restart at the left edge.
-                if (Math.Abs(stack.TranslationX) > stack.Width)
+                if (-stack.TranslationX > stack.Width)
                 {
                     stack.TranslationX = PageWidth;
                 }

@@ -22,6 +22,7 @@ namespace PlayerTests
             Assert.Equal(0, x % 5);
             Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) > 0, 20, "no re-entry");
             Assert.InRange(x, 400, 500);
+            Wait.Until(() => Platform.Invoke(() => strip.TranslationX) < x, 5, "no move after re-entry");
         }
     }
 }
