@@ -30,6 +30,11 @@ namespace VideoPlayerDemos
             StartAnimation();
 
         }
+        protected override void OnDetachingFrom(StackLayout stackLayout)
+        {
+            isStartTimer = false;
+            base.OnDetachingFrom(stackLayout);
+        }
         /// <summary>
         /// Builds a label with fixed sample text; StartAnimation does not call it.
         /// </summary>
@@ -60,8 +65,7 @@ namespace VideoPlayerDemos
                     stack.TranslationX = PageWidth;
                 }
 
-                // The timer stops only when isStartTimer is false; nothing in this class clears
-                // it, so detaching does not halt the animation.
+                // The timer stops once isStartTimer is false, which detaching sets.
                 return isStartTimer;
             });
         }

@@ -1,3 +1,4 @@
+using System.Threading;
 using VideoPlayerDemos;
 using Xamarin.Forms;
 
@@ -7,7 +8,7 @@ namespace PlayerTests
     public class MarqueeBehaviorTests
     {
         [Fact]
-        public void StripMovesLeftAndReentersAtPageWidth()
+        public void StripMovesLeftReentersAtPageWidthAndStopsWhenDetached()
         {
             StackLayout strip = Platform.Invoke(() =>
             {
@@ -23,6 +24,12 @@ namespace PlayerTests
             Wait.Until(() => (x = Platform.Invoke(() => strip.TranslationX)) > 0, 20, "no re-entry");
             Assert.InRange(x, 400, 500);
             Wait.Until(() => Platform.Invoke(() => strip.TranslationX) < x, 5, "no move after re-entry");
+            // Detached, it moves at most once more, on a tick already due.
+            Platform.Invoke(() => strip.Behaviors.Remove(strip.Behaviors[0]));
+            Thread.Sleep(300);
+            x = Platform.Invoke(() => strip.TranslationX);
+            Thread.Sleep(300);
+            Assert.Equal(x, Platform.Invoke(() => strip.TranslationX));
         }
     }
 }
