@@ -318,6 +318,7 @@ namespace VideoPlayerDemos
             try
             {
                 var lines = new List<string>();
+                bool isListed = false;
 
                 try
                 {
@@ -340,6 +341,7 @@ namespace VideoPlayerDemos
                     listResponse.Dispose();
                     listStream.Dispose();
                     listReader.Dispose();
+                    isListed = true;
 
                 }
                 catch (Exception ex)
@@ -438,7 +440,10 @@ namespace VideoPlayerDemos
                                 LogAudit("DownloadFtpDirectory video download " + name + " ready! ");
 
 
-                                deleteNotSyncedFiles(lines, localPath);
+                                if (isListed)
+                                {
+                                    deleteNotSyncedFiles(lines, localPath);
+                                }
 
                                 Player_UpdateStatus(null, null);
 
@@ -453,7 +458,10 @@ namespace VideoPlayerDemos
                     }
                 }
 
-                deleteNotSyncedFiles(lines, localPath);
+                if (isListed)
+                {
+                    deleteNotSyncedFiles(lines, localPath);
+                }
             }
             catch (Exception ex)
             {

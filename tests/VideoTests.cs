@@ -47,6 +47,25 @@ namespace PlayerTests
         }
     }
 
+    public class UnlistedFolderTests
+    {
+        [Fact]
+        public void LeavesTheVideosPlaying()
+        {
+            using (var player = new Player())
+            {
+                string folder = Ftp.Folder(Database.AddPlayer(player.Id));
+                Ftp.AddClip(folder, "a.mp4");
+                player.Start();
+                player.WaitFor("player: playing " + player.Documents + "/a.mp4");
+                Directory.Move(folder + "/files", folder + "/files.off");
+                int failed = player.WaitFor("lbl: Nothing Scheduled.", 80);
+                Assert.True(File.Exists(player.Documents + "/a.mp4"));
+                player.WaitFor("player: playing " + player.Documents + "/a.mp4", 10, failed);
+            }
+        }
+    }
+
     public class MissingFileTests
     {
         [Fact]
