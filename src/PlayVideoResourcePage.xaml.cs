@@ -313,7 +313,7 @@ namespace VideoPlayerDemos
 
         }
 
-        async void DownloadFtpDirectory(string url, NetworkCredential credentials, string localPath)
+        async Task DownloadFtpDirectory(string url, NetworkCredential credentials, string localPath)
         {
             try
             {
@@ -791,7 +791,7 @@ namespace VideoPlayerDemos
             }
         }
 
-        private void sync(int playerid, string ftpserver, string username, string password, string localpath, string remotepath)
+        private async void sync(int playerid, string ftpserver, string username, string password, string localpath, string remotepath)
         {
             try
             {
@@ -807,7 +807,7 @@ namespace VideoPlayerDemos
             {
                 NetworkCredential credentials = new NetworkCredential(_FTPUsername, _FTPPassword);
 
-                DownloadFtpDirectory(_FTPServer + _RemotePath + "/" + _PlayerID.ToString() + "/files", credentials, _LocalVideoPath);
+                await DownloadFtpDirectory(_FTPServer + _RemotePath + "/" + _PlayerID.ToString() + "/files", credentials, _LocalVideoPath);
             }
             catch (Exception ex)
             {
