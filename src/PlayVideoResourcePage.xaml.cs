@@ -248,7 +248,7 @@ namespace VideoPlayerDemos
             }
         }
 
-        void PostScreenShot()
+        async void PostScreenShot()
         {
             try
             {
@@ -268,7 +268,7 @@ namespace VideoPlayerDemos
                 using (var client = new WebClient())
                 {
                     client.Credentials = new NetworkCredential(_FTPUsername, _FTPPassword);
-                    client.UploadFileAsync(new Uri(fileUrl), "STOR", localFilePath);
+                    await client.UploadFileTaskAsync(new Uri(fileUrl), "STOR", localFilePath);
                 }
 
                 if (File.Exists(localFilePath))
