@@ -184,9 +184,8 @@ namespace VideoPlayerDemos
         }
 
         /// <summary>
-        /// Removes every stored entry not in newFiles, deleting its file under localPath first. An
-        /// entry whose file is already gone stays in the list, because only names whose file
-        /// existed are collected for removal.
+        /// Removes every stored entry not in newFiles and deletes its file under localPath, if there.
+        /// A file that can't be deleted is reported, and the list is saved all the same.
         /// </summary>
         public static void DeleteVideos(List<string> newFiles,string localPath)
         {
@@ -201,11 +200,18 @@ namespace VideoPlayerDemos
                     {
                         if (!newFiles.Contains(_str))
                         {
+                            _tempLst.Add(_str);
                             string localpath = System.IO.Path.Combine(localPath, _str);
                             if (System.IO.File.Exists(localpath))
                             {
-                                System.IO.File.Delete(localpath);
-                                _tempLst.Add(_str);
+                                try
+                                {
+                                    System.IO.File.Delete(localpath);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Console.WriteLine(ex.Message);
+                                }
                             }
                         }
                     }
