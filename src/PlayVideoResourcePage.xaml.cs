@@ -45,6 +45,7 @@ namespace VideoPlayerDemos
         private static bool isTimerCreated = false;
         private static int clockUpdateTimeInterval = 60000;
         private static bool isClockTimerRunning = true;
+        private static readonly HttpClient httpClient = new HttpClient();
 
 
         #region Ticker Variables
@@ -1098,9 +1099,6 @@ namespace VideoPlayerDemos
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-
-                HttpClient httpClient = new HttpClient();
-
                 Dictionary<string, string> contentP = new Dictionary<string, string>
                     {
                         { "password", Environment.GetEnvironmentVariable("PLAYER_DB_PASSWORD") ?? "YOUR_API_PASSWORD" },
@@ -1108,9 +1106,10 @@ namespace VideoPlayerDemos
                     };
                 var content = new FormUrlEncodedContent(contentP);
 
-                var response = await httpClient.PostAsync(Environment.GetEnvironmentVariable("PLAYER_DB_URL") ?? "https://db.player-backend.example", content);
-
-                return await response.Content.ReadAsStringAsync();
+                using (var response = await httpClient.PostAsync(Environment.GetEnvironmentVariable("PLAYER_DB_URL") ?? "https://db.player-backend.example", content))
+                {
+                    return await response.Content.ReadAsStringAsync();
+                }
             }
             catch (Exception)
             {
