@@ -328,20 +328,17 @@ namespace VideoPlayerDemos
                     listRequest.Credentials = credentials;
 
                     var ddd = await listRequest.GetResponseAsync();
-                    FtpWebResponse listResponse = (FtpWebResponse)ddd;
-
-
-                    Stream listStream = listResponse.GetResponseStream();
-                    StreamReader listReader = new StreamReader(listStream);
-                    while (!listReader.EndOfStream)
+                    using (FtpWebResponse listResponse = (FtpWebResponse)ddd)
+                    using (Stream listStream = listResponse.GetResponseStream())
+                    using (StreamReader listReader = new StreamReader(listStream))
                     {
+                        while (!listReader.EndOfStream)
+                        {
 
-                        var line = await listReader.ReadLineAsync();
-                        lines.Add(line);
+                            var line = await listReader.ReadLineAsync();
+                            lines.Add(line);
+                        }
                     }
-                    listResponse.Dispose();
-                    listStream.Dispose();
-                    listReader.Dispose();
                     isListed = true;
 
                 }
