@@ -427,6 +427,8 @@ namespace VideoPlayerDemos
                                     catch (Exception)
                                     {
                                         LogAudit("Exception while wrtting file");
+                                        File.Delete(localFilePath);
+                                        throw;
                                     }
                                 }
 
