@@ -47,7 +47,7 @@ namespace PlayerTests
         }
     }
 
-    public class UnlistedFolderTests
+    public class FailedListingTests
     {
         [Fact]
         public void LeavesTheVideosPlaying()
