@@ -327,8 +327,7 @@ namespace VideoPlayerDemos
                     listRequest.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
                     listRequest.Credentials = credentials;
 
-                    var ddd = await listRequest.GetResponseAsync();
-                    using (FtpWebResponse listResponse = (FtpWebResponse)ddd)
+                    using (FtpWebResponse listResponse = (FtpWebResponse)await listRequest.GetResponseAsync())
                     using (Stream listStream = listResponse.GetResponseStream())
                     using (StreamReader listReader = new StreamReader(listStream))
                     {
