@@ -1170,10 +1170,8 @@ namespace VideoPlayerDemos
         {
             try
             {
-                XmlDocument xd;
-                xd = new XmlDocument();
                 jsonString = "{ \"rootNode\": {" + jsonString.Trim().TrimStart('{').TrimEnd('}') + "} }";
-                xd = JsonConvert.DeserializeXmlNode(jsonString);
+                XmlDocument xd = JsonConvert.DeserializeXmlNode(jsonString);
                 DataSet ds = new DataSet();
                 ds.ReadXml(new XmlNodeReader(xd));
 
