@@ -1024,8 +1024,7 @@ namespace VideoPlayerDemos
                     tickerLabel.Padding = new Thickness(Convert.ToDouble(padding[0].Trim()), Convert.ToDouble(padding[1].Trim()), Convert.ToDouble(padding[2].Trim()), Convert.ToDouble(padding[3].Trim()));
                     tickerLabel.FontFamily = playerClockObj.TickerFont.Trim();
 
-                    int tickerSpeedT = Convert.ToInt32(playerClockObj.TickerSpeed.Trim());
-                    tickerSpeed = tickerSpeedT / 10f;
+                    tickerSpeed = Convert.ToInt32(playerClockObj.TickerSpeed.Trim()) / 10f;
 
                     int tickerPosition = Convert.ToInt32(playerClockObj.TickerPosition.Trim());
                     if (tickerPosition == 1)
