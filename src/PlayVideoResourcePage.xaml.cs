@@ -63,7 +63,7 @@ namespace VideoPlayerDemos
             
             InitializeComponent();
 
-            ((App)App.Current).RegisterFunc(new Action(LogOff));
+            ((App)App.Current).RegisterFunc(LogOff);
 
             //Hiding Clock At Start
             SetClockVisibility(false);
@@ -742,7 +742,7 @@ namespace VideoPlayerDemos
 
             try
             {
-                string SQL = string.Format("CALL `PlayerLogOn`('{0}', '{1}', '{2}', '{3}', '{4}', @p5, @p6, @p7, @p8, @p9); SELECT @p5 AS `BackGround`, @p6 AS `IntKeepAlive`, @p7 AS `IntThumbnailUpload`, @p8 AS `IntLicenseCheck`, @p9 AS `IsDebug`;", new object[] { EscapeSql(_ConnectionID), EscapeSql(SoftwareVersion), EscapeSql(Platform), ScreenResolutionWidth, ScreenResolutionHeight });
+                string SQL = string.Format("CALL `PlayerLogOn`('{0}', '{1}', '{2}', '{3}', '{4}', @p5, @p6, @p7, @p8, @p9); SELECT @p5 AS `BackGround`, @p6 AS `IntKeepAlive`, @p7 AS `IntThumbnailUpload`, @p8 AS `IntLicenseCheck`, @p9 AS `IsDebug`;", EscapeSql(_ConnectionID), EscapeSql(SoftwareVersion), EscapeSql(Platform), ScreenResolutionWidth, ScreenResolutionHeight);
                 var result = Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
                 DataTable dt = ConvertJsonStringToDataSet(result);
 
