@@ -176,7 +176,7 @@ namespace VideoPlayerDemos
 
                 MessagingCenter.Subscribe<String>(this, "error", (arg) => {
 
-                    LogAudit(Convert.ToString(arg));
+                    LogAudit(arg);
                 });
 
                 if (!IsIntroPlayed)
@@ -654,8 +654,8 @@ namespace VideoPlayerDemos
 
                 #region "Initiate Upload Screenshots"
 
-                Device.StartTimer(TimeSpan.FromMilliseconds((_IntervalThumbnailUpload == null || string.Compare(_IntervalThumbnailUpload.ToString(), "0") == 0 ? 30000 : int.Parse(_IntervalThumbnailUpload.ToString()) * 1000)), timerThumbnail);
-                Device.StartTimer(TimeSpan.FromMilliseconds((_IntervalKeepAlive == null || string.Compare(_IntervalKeepAlive.ToString(), "0") == 0 ? 30000 : int.Parse(_IntervalKeepAlive.ToString()) * 1000)), timerKeepAlive);
+                Device.StartTimer(TimeSpan.FromMilliseconds((_IntervalThumbnailUpload == null || string.Compare(_IntervalThumbnailUpload, "0") == 0 ? 30000 : int.Parse(_IntervalThumbnailUpload) * 1000)), timerThumbnail);
+                Device.StartTimer(TimeSpan.FromMilliseconds((_IntervalKeepAlive == null || string.Compare(_IntervalKeepAlive, "0") == 0 ? 30000 : int.Parse(_IntervalKeepAlive) * 1000)), timerKeepAlive);
 
 
                 #endregion
@@ -709,7 +709,7 @@ namespace VideoPlayerDemos
                         _RemotePath = "/public_html" + _RemotePath;
                     }
 
-                    String SoftwareVersion = (System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
+                    String SoftwareVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
                     String Platform = "3";
                     int ScreenResolutionWidth = Convert.ToInt32(Application.Current.MainPage.Width);
                     int ScreenResolutionHeight = Convert.ToInt32(Application.Current.MainPage.Height);
@@ -1016,7 +1016,7 @@ namespace VideoPlayerDemos
                     SetTickerVisibility(true);
                     tickerLabel.FontSize = Convert.ToDouble(playerClockObj.TickerFontSize.Trim());
                     tickerLabel.TextColor = Color.FromHex(playerClockObj.TickerColor.Trim());
-                    tickerContentView.BackgroundColor = playerClockObj.TickerBackColor == null ? Color.Transparent : Color.FromHex(Convert.ToString(playerClockObj.TickerBackColor).Trim());
+                    tickerContentView.BackgroundColor = playerClockObj.TickerBackColor == null ? Color.Transparent : Color.FromHex(playerClockObj.TickerBackColor.Trim());
 
                     var margin = playerClockObj.TickerMargin.Split(',');
                     var padding = playerClockObj.TickerPadding.Split(',');
