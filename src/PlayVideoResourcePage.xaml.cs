@@ -241,7 +241,7 @@ namespace VideoPlayerDemos
             try
             {
                 string SQL = string.Format("CALL `PlayerKeepAlive`('{0}');", EscapeSql(_ConnectionID));
-                var result = Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
+                Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -782,7 +782,7 @@ namespace VideoPlayerDemos
             try
             {
                 string SQL = string.Format("CALL `PlayerLogOff`('{0}');", EscapeSql(_ConnectionID));
-                var result = Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
+                Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -795,7 +795,7 @@ namespace VideoPlayerDemos
             try
             {
                 string SQL = string.Format("CALL `PlayerStartSync`('{0}');", EscapeSql(_ConnectionID));
-                var result = Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
+                Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -816,7 +816,7 @@ namespace VideoPlayerDemos
             try
             {
                 string SQL = string.Format("CALL `PlayerStopSync`('{0}');", EscapeSql(_ConnectionID));
-                var result = Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
+                Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -1124,7 +1124,7 @@ namespace VideoPlayerDemos
             try
             {
                 string SQL = string.Format("CALL `LogEvent`('{0}', '{1}');", 1, EscapeSql(message));
-                var result = Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
+                Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
             }
             catch (Exception)
             {
@@ -1136,7 +1136,7 @@ namespace VideoPlayerDemos
             try
             {
                 string SQL = string.Format("CALL `PlayerLogEvent`('{0}', '{1}', '{2}');", EscapeSql(_ConnectionID), 2, EscapeSql(message));
-                var result = Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
+                Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
             }
             catch (Exception)
             {
@@ -1153,7 +1153,7 @@ namespace VideoPlayerDemos
                     LogMessageToFile(message);
 
                     string SQL = string.Format("CALL `PlayerLogEvent`('{0}', '{1}', '{2}');", EscapeSql(_ConnectionID), 9, EscapeSql(message));
-                    var result = Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
+                    Task.Run(() => GetJSON(SQL)).GetAwaiter().GetResult();
                 }
             }
             catch (Exception)
