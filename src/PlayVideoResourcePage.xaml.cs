@@ -55,7 +55,7 @@ namespace VideoPlayerDemos
         bool R2LTimerEnabled = true;
         double tickerSpeed = 5;
         private bool isAnimating;
-        bool isL2R;
+        bool isR2L;
         #endregion
 
         public PlayVideoResourcePage()
@@ -1041,19 +1041,17 @@ namespace VideoPlayerDemos
                         tickerLabel.Text = playerClockObj.TickerText;
                     }
 
-                    int tickerLeft2Right = Convert.ToInt32(isL2R) + 1;
+                    int runningDirection = Convert.ToInt32(isR2L) + 1;
                     if (!isAnimating)
                     {
-                        int tempDirection = Convert.ToInt32(playerClockObj.TickerDirection.Trim()) - 1;
-
-                        isL2R = Convert.ToBoolean(tempDirection);
+                        isR2L = Convert.ToBoolean(Convert.ToInt32(playerClockObj.TickerDirection.Trim()) - 1);
                     }
 
-                    if (playerClockObj.TickerDirection.Trim() != tickerLeft2Right.ToString() && isAnimating)
+                    if (playerClockObj.TickerDirection.Trim() != runningDirection.ToString() && isAnimating)
                     {
                         //Refresh
                         isAnimating = !isAnimating;
-                        isL2R = !isL2R;
+                        isR2L = !isR2L;
                     }
 
                     if (!isAnimating)
