@@ -295,12 +295,12 @@ namespace VideoPlayerDemos
         async Task<bool> HasSufficientMemory(string fileUrl, NetworkCredential credentials)
         {
 
-            FtpWebRequest requestDir = (FtpWebRequest)WebRequest.Create(fileUrl);
-            requestDir.Method = WebRequestMethods.Ftp.GetFileSize;
-            requestDir.Credentials = credentials;
+            FtpWebRequest sizeRequest = (FtpWebRequest)WebRequest.Create(fileUrl);
+            sizeRequest.Method = WebRequestMethods.Ftp.GetFileSize;
+            sizeRequest.Credentials = credentials;
             try
             {
-                using (FtpWebResponse response = await requestDir.GetResponseAsync() as FtpWebResponse)
+                using (FtpWebResponse response = await sizeRequest.GetResponseAsync() as FtpWebResponse)
                 {
                     var fileSize = response.ContentLength;
                     bool hasSufficientMemory = DependencyService.Get<INativeFeatures>().HasSufficientMemory(fileSize);
