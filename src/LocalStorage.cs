@@ -18,7 +18,7 @@ namespace VideoPlayerDemos
         /// Adds a name once; a duplicate leaves the list unchanged. Any failure, such as unreadable
         /// stored JSON, is swallowed and nothing is saved.
         /// </summary>
-        public static void SaveVideo(string obj)
+        public static void SaveVideo(string name)
         {
             try
             {
@@ -26,9 +26,9 @@ namespace VideoPlayerDemos
                 if (Application.Current.Properties.ContainsKey(key))
                 {
                     List<string> lst = JsonConvert.DeserializeObject<List<string>>(Application.Current.Properties[key] as string);
-                    if (!lst.Contains(obj))
+                    if (!lst.Contains(name))
                     {
-                        lst.Add(obj);
+                        lst.Add(name);
                         string value = JsonConvert.SerializeObject(lst);
                         Application.Current.Properties[key] = value;
                     }
@@ -36,7 +36,7 @@ namespace VideoPlayerDemos
                 else
                 {
                     List<string> lst = new List<string>();
-                    lst.Add(obj);
+                    lst.Add(name);
                     string value = JsonConvert.SerializeObject(lst);
                     Application.Current.Properties[key] = value;
                 }
@@ -232,10 +232,10 @@ namespace VideoPlayerDemos
         }
 
         /// <summary>
-        /// Despite the parameter name, this matches a stored list entry and never touches the file
-        /// system. The list is rewritten even when nothing was removed.
+        /// Matches a stored list entry and never touches the file system. The list is rewritten even
+        /// when nothing was removed.
         /// </summary>
-        public static void DeleteVideo(string localPath)
+        public static void DeleteVideo(string name)
         {
             try
             {
@@ -243,9 +243,9 @@ namespace VideoPlayerDemos
                 if (Application.Current.Properties.ContainsKey(key))
                 {
                     List<string> lst = JsonConvert.DeserializeObject<List<string>>(Application.Current.Properties[key] as string);
-                    if (lst.Contains(localPath))
+                    if (lst.Contains(name))
                     {
-                        lst.Remove(localPath);
+                        lst.Remove(name);
                     }
                     string value = JsonConvert.SerializeObject(lst);
                     Application.Current.Properties[key] = value;
