@@ -195,18 +195,18 @@ namespace VideoPlayerDemos
                 if (Application.Current.Properties.ContainsKey(key))
                 {
                     List<string> lst = JsonConvert.DeserializeObject<List<string>>(Application.Current.Properties[key] as string);
-                    List<string> _tempLst = new List<string>();
-                    foreach (string _str in lst)
+                    List<string> removed = new List<string>();
+                    foreach (string name in lst)
                     {
-                        if (!newFiles.Contains(_str))
+                        if (!newFiles.Contains(name))
                         {
-                            _tempLst.Add(_str);
-                            string localpath = System.IO.Path.Combine(localPath, _str);
-                            if (System.IO.File.Exists(localpath))
+                            removed.Add(name);
+                            string filePath = System.IO.Path.Combine(localPath, name);
+                            if (System.IO.File.Exists(filePath))
                             {
                                 try
                                 {
-                                    System.IO.File.Delete(localpath);
+                                    System.IO.File.Delete(filePath);
                                 }
                                 catch (Exception ex)
                                 {
@@ -217,9 +217,9 @@ namespace VideoPlayerDemos
                     }
                     // Removal happens after the loop because changing lst while enumerating it
                     // would throw.
-                    foreach(var _str in _tempLst)
+                    foreach(var name in removed)
                     {
-                        lst.Remove(_str);
+                        lst.Remove(name);
                     }
                     string value = JsonConvert.SerializeObject(lst);
                     Application.Current.Properties[key] = value;
