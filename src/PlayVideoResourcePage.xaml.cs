@@ -352,11 +352,11 @@ namespace VideoPlayerDemos
 
                     foreach (string line in lines)
                     {
-                        string[] _tokens = line.Split(new[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
+                        string[] tokens = line.Split(new[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
 
-                        if (_tokens[2] != "<DIR>")
+                        if (tokens[2] != "<DIR>")
                         {
-                            string name = _tokens[3];
+                            string name = tokens[3];
 
                             LogAudit("DownloadFtpDirectory file seen: " + name);
                         }
