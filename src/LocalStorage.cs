@@ -170,8 +170,7 @@ namespace VideoPlayerDemos
                 if (Application.Current.Properties.ContainsKey(key))
                 {
                     // Unboxes as int; a value of another type throws and falls back to 0.
-                    int index = (int)Application.Current.Properties[key];
-                    return index;
+                    return (int)Application.Current.Properties[key];
                 }
                 else
                 { return 0; }
