@@ -877,9 +877,7 @@ namespace VideoPlayerDemos
                 if (dt == null || dt.Rows.Count == 0)
                     return true;
 
-                var temp_clock = JsonConvert.DeserializeObject<PlayerModelRoot>(result);
-
-                playerClockObj = temp_clock.data.FirstOrDefault();
+                playerClockObj = JsonConvert.DeserializeObject<PlayerModelRoot>(result).data.FirstOrDefault();
                 if (playerClockObj != null && playerClockObj.ShowClock.Trim() == "1")
                 {
                     SetClockVisibility(true);
