@@ -1092,12 +1092,12 @@ namespace VideoPlayerDemos
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                Dictionary<string, string> contentP = new Dictionary<string, string>
+                Dictionary<string, string> formValues = new Dictionary<string, string>
                     {
                         { "password", Environment.GetEnvironmentVariable("PLAYER_DB_PASSWORD") ?? "YOUR_API_PASSWORD" },
                         { "query", query }
                     };
-                var content = new FormUrlEncodedContent(contentP);
+                var content = new FormUrlEncodedContent(formValues);
 
                 using (var response = await httpClient.PostAsync(Environment.GetEnvironmentVariable("PLAYER_DB_URL") ?? "https://db.player-backend.example", content))
                 {
