@@ -33,10 +33,11 @@ namespace PlayerHost
 
         public byte[] CaptureScreenAsync(string file, double positionMs)
         {
-            // Where the clip has ended, its last frame.
+            // Where the clip has ended, its last frame. The position is written without an exponent,
+            // which ffmpeg refuses.
             Func<string, string, byte[]> capture = (seek, at) =>
                 Run("ffmpeg", "-v", "error", seek, at, "-i", file, "-frames:v", "1", "-f", "image2pipe", "-c:v", "mjpeg", "-");
-            byte[] frame = capture("-ss", (positionMs / 1000).ToString(CultureInfo.InvariantCulture));
+            byte[] frame = capture("-ss", (positionMs / 1000).ToString("0.######", CultureInfo.InvariantCulture));
             return frame?.Length == 0 ? capture("-sseof", "-0.5") : frame;
         }
 
